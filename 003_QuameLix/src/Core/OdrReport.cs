@@ -1,0 +1,9 @@
+namespace QuameLix.Core
+{
+    /// <summary>
+    /// Declares no members, so instances carry no data at all.
+    /// </summary>
+    public class OdrReport
+    {       
+    }
+}

@@ -1,0 +1,12 @@
+namespace QuameLix.Events
+{
+    /// <summary>
+    /// Carries no data; the message type itself is the whole signal.
+    /// </summary>
+    class CancelDownloadProgressEvent
+    {
+        public CancelDownloadProgressEvent()
+        {
+        }
+    }
+}
