@@ -41,6 +41,7 @@ namespace DRReportDNC
             this(baseDir, baseFileName, deleteOnClose)
         {
             this.reportHandle = reportHandle;
+            ReadReportFileSize();
         }
 
         public Report(string baseDir, string baseFileName, ReportCreateParams createParams, bool overwriteExisting = false, bool deleteOnClose = false) :
@@ -54,6 +55,7 @@ namespace DRReportDNC
 
                 throw new DRReportException(string.Format("Error {0} while creating report '{1}\\{2}'", error, baseDir, baseFileName)); 
             }
+            ReadReportFileSize();
         }
 
         private Report(string baseDir, string baseFileName, bool deleteOnClose = false)
@@ -68,8 +70,14 @@ namespace DRReportDNC
             this.deleteOnClose = deleteOnClose;
             this.baseDir = baseDir;
             this.baseFileName = baseFileName;
-            // The size is read once here, so the file must already exist at this path; later saves
-            // or compression do not update ReportFileSize.
+        }
+
+        /// <summary>
+        /// The size is read once, after the file is opened or created; later saves or compression
+        /// do not update ReportFileSize.
+        /// </summary>
+        private void ReadReportFileSize()
+        {
             reportFileSize = (ulong)(new FileInfo(Path.Combine(baseDir,baseFileName))).Length;
         }
 
@@ -77,9 +85,8 @@ namespace DRReportDNC
         public static IReport Open(string baseDir, string baseFilename, bool readOnly)
         {
             IntPtr reportHandle = IntPtr.Zero;
-            // The native open gets the name without its extension, for example "run.rpt" becomes
-            // "run", but the Report keeps the name as given for the size lookup and deletion.
-            var error = ReportPInvoke.Open(baseDir, Path.GetFileNameWithoutExtension(baseFilename), readOnly, out reportHandle);
+            // The native open gets the name as given, as do create, delete and the size lookup.
+            var error = ReportPInvoke.Open(baseDir, baseFilename, readOnly, out reportHandle);
             if (error != 0)
             {
                 // The handle is freed even when the open failed, when it may still be IntPtr.Zero.
