@@ -12,13 +12,23 @@ namespace Norrelix.Enumerators
     public partial class ReportItemEnumerator : IEnumerator<ReportItem>
     {
         /// <summary>
+        /// ReportItem members whose names differ from the tags that fill them.
+        /// </summary>
+        private static IDictionary<string, string> tagNames = new Dictionary<string, string>
+        {
+            { nameof(ReportItem.MediaSet), nameof(PropertyTag.MatchSet) },
+            { nameof(ReportItem.LegacyMediaIds), nameof(PropertyTag.MediaIds) },
+            { nameof(ReportItem.PropertySchemaVersion), nameof(PropertyTag.PropSchemaVersion) }
+        };
+
+        /// <summary>
         /// Maps ReportItem property names to setters so a property tag whose name matches a member
         /// is copied into it; tags without a matching member are skipped.
         /// </summary>
         private static IDictionary<string, PropertyInfo> properties = typeof(ReportItem)
             .GetRuntimeProperties()
             .Where(x => !x.Name.Equals("ItemId"))
-            .ToDictionary(x => x.Name, x => x);
+            .ToDictionary(x => tagNames.ContainsKey(x.Name) ? tagNames[x.Name] : x.Name, x => x);
 
 
         private IReport report;

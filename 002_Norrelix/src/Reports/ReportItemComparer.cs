@@ -16,7 +16,7 @@ namespace Norrelix.Reports
         private readonly EItemProperties repCondMask = EItemProperties.Orphan | EItemProperties.Deleted | EItemProperties.Crosslinked |
             EItemProperties.AltStreamError | EItemProperties.Rebuilt | EItemProperties.Undeleted | EItemProperties.Duplicate;
 
-        public ReportItemComparer(FilterCriteria filterCrit, SearchCriteria searchCrit)
+        public ReportItemComparer(FilterCriteria filterCrit, SearchCriteria searchCrit = null)
         {
             this.filterCriteria = filterCrit;
             this.searchCriteria = searchCrit;
@@ -268,7 +268,7 @@ namespace Norrelix.Reports
             bool ok = false;
             if (flags.HasFlag(EItemProperties.Checked))
             {
-                if ((filterCriteria.SignaturesFilter == SignatureOption.ShowAll && flags.HasFlag(EItemProperties.NotSupported)) ||
+                if ((filterCriteria.SignaturesFilter == SignatureOption.NotSupported && flags.HasFlag(EItemProperties.NotSupported)) ||
                     (filterCriteria.SignaturesFilter == SignatureOption.CheckedAndMatched && flags.HasFlag(EItemProperties.Match)) ||
                     (filterCriteria.SignaturesFilter == SignatureOption.CheckedAndMismatched && !flags.HasFlag(EItemProperties.Match) &&
                      !flags.HasFlag(EItemProperties.NotSupported)))
