@@ -38,11 +38,11 @@ namespace QuameLix.Services
                     throw new InvalidDataException($"64-bit application cannot open compressed version {reportVersion} reports.  " +
                         "Use the 32-bit application for this report.");
                 }
-                report = LegacyReport.Open(directory, reportName, openForReadOnly: true);
+                report = LegacyReport.Open(directory, reportName, readOnly: true);
             }
             else if (reportVersion == 3)
             {
-                report = DRReportDNC.Report.Open(directory, reportName, openForReadOnly: true);
+                report = DRReportDNC.Report.Open(directory, reportName, readOnly: true);
             }
             else
             {
@@ -143,7 +143,7 @@ namespace QuameLix.Services
             }
             using (var odrTxtStream = new OdrTxtStream(report, new TxtTextFormatter(
                 new CultureInfo("en-US"), (int)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalHours,
-                assemblyVersion: assemblyVersion), filterCriteria, searchCriteria, partialReports))
+                version: assemblyVersion), filterCriteria, searchCriteria, partialReports))
             {
                 using (var sw = new StreamWriter(downloadPath))
                 {

@@ -13,12 +13,12 @@ namespace QuameLix.ViewModels
         {
             return new List<KeyValuePair<string, EItemProperties>>
             {
-                new KeyValuePair<string, EItemProperties>("Ignore", EItemProperties.Ignore),
+                new KeyValuePair<string, EItemProperties>("Ignore", (EItemProperties)0),
                 new KeyValuePair<string, EItemProperties>("Orphan", EItemProperties.Orphan),
                 new KeyValuePair<string, EItemProperties>("Deleted", EItemProperties.Deleted),
-                new KeyValuePair<string, EItemProperties>("Duplicated", EItemProperties.Duplicated),
+                new KeyValuePair<string, EItemProperties>("Duplicated", EItemProperties.Duplicate),
                 new KeyValuePair<string, EItemProperties>("Alternate Stream Error", EItemProperties.AltStreamError),
-                new KeyValuePair<string, EItemProperties>("Cross-Link", EItemProperties.CrossLink),
+                new KeyValuePair<string, EItemProperties>("Cross-Link", EItemProperties.Crosslinked),
                 new KeyValuePair<string, EItemProperties>("Undeleted", EItemProperties.Undeleted),
                 new KeyValuePair<string, EItemProperties>("Rebuilt", EItemProperties.Rebuilt)
             };
@@ -29,7 +29,7 @@ namespace QuameLix.ViewModels
         /// </summary>
         public static EItemProperties GetAllSelectedConditionsValue()
         {
-            EItemProperties result = EItemProperties.Ignore;
+            EItemProperties result = (EItemProperties)0;
             foreach(var cond in GetConditionsList())
             {
                 result |= cond.Value;

@@ -142,7 +142,7 @@ namespace QuameLix.ViewModels
         /// </summary>
         public List<KeyValuePair<string, FilterOperator>> NumberOperatorsList => new List<KeyValuePair<string, FilterOperator>>
         {
-            new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.None),
+            new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.Ignore),
             new KeyValuePair<string, FilterOperator>("Smaller", FilterOperator.Smaller),
             new KeyValuePair<string, FilterOperator>("Equal", FilterOperator.Equal),
             new KeyValuePair<string, FilterOperator>("Larger", FilterOperator.Larger),
@@ -151,7 +151,7 @@ namespace QuameLix.ViewModels
 
         public List<KeyValuePair<string, FilterOperator>> DateOperatorsList => new List<KeyValuePair<string, FilterOperator>>
         {
-            new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.None),
+            new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.Ignore),
             new KeyValuePair<string, FilterOperator>("Before", FilterOperator.Before),
             new KeyValuePair<string, FilterOperator>("On", FilterOperator.On),
             new KeyValuePair<string, FilterOperator>("After", FilterOperator.After),
@@ -160,8 +160,8 @@ namespace QuameLix.ViewModels
 
         public List<KeyValuePair<string, SignatureOption>> SignatureFilterList => new List<KeyValuePair<string, SignatureOption>>
         {
-            new KeyValuePair<string, SignatureOption>("Checked and Matched", SignatureOption.Supported),
-            new KeyValuePair<string, SignatureOption>("Checked and Mismatched", SignatureOption.NonMatched),
+            new KeyValuePair<string, SignatureOption>("Checked and Matched", SignatureOption.CheckedAndMatched),
+            new KeyValuePair<string, SignatureOption>("Checked and Mismatched", SignatureOption.CheckedAndMismatched),
             new KeyValuePair<string, SignatureOption>("Not supported", SignatureOption.NotSupported),
             new KeyValuePair<string, SignatureOption>("All", SignatureOption.All)
         };
@@ -252,7 +252,7 @@ namespace QuameLix.ViewModels
 
                 // With the operator set to "Ignore", both bounds are cleared so stale values from
                 // an earlier choice are never applied.
-                if (FilterCriteria.ModifiedDateOperator == FilterOperator.None)
+                if (FilterCriteria.ModifiedDateOperator == FilterOperator.Ignore)
                 {
                     FilterCriteria.MinModDateFilter = null;
                     FilterCriteria.MaxModDateFilter = null;
@@ -285,7 +285,7 @@ namespace QuameLix.ViewModels
 
                 FilterCriteria.SizeOperator = sizeOperator.Operator;
 
-                if (FilterCriteria.SizeOperator == FilterOperator.None)
+                if (FilterCriteria.SizeOperator == FilterOperator.Ignore)
                 {
                     FilterCriteria.MinSizeFilter = null;
                     FilterCriteria.MaxSizeFilter = null;
@@ -318,7 +318,7 @@ namespace QuameLix.ViewModels
 
                 FilterCriteria.PercentReadOperator = percentOperator.Operator;
 
-                if (FilterCriteria.PercentReadOperator == FilterOperator.None)
+                if (FilterCriteria.PercentReadOperator == FilterOperator.Ignore)
                 {
                     FilterCriteria.MinPercentReadFilter = null;
                     FilterCriteria.MaxPercentReadFilter = null;

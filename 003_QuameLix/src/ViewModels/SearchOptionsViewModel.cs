@@ -172,7 +172,7 @@ namespace QuameLix.ViewModels
             {
                 return new List<KeyValuePair<string, FilterOperator>>()
                 {
-                    new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.None),
+                    new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.Ignore),
                     new KeyValuePair<string, FilterOperator>("Smaller", FilterOperator.Smaller),
                     new KeyValuePair<string, FilterOperator>("Equal", FilterOperator.Equal),
                     new KeyValuePair<string, FilterOperator>("Larger", FilterOperator.Larger),
@@ -186,7 +186,7 @@ namespace QuameLix.ViewModels
             {
                 return new List<KeyValuePair<string, FilterOperator>>()
                 {
-                    new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.None),
+                    new KeyValuePair<string, FilterOperator>("Ignore", FilterOperator.Ignore),
                     new KeyValuePair<string, FilterOperator>("Before", FilterOperator.Before),
                     new KeyValuePair<string, FilterOperator>("On", FilterOperator.On),
                     new KeyValuePair<string, FilterOperator>("After", FilterOperator.After),
@@ -200,8 +200,8 @@ namespace QuameLix.ViewModels
             {
                 return new List<KeyValuePair<string, SignatureOption>>()
                 {
-                    new KeyValuePair<string, SignatureOption>("Checked and Matched", SignatureOption.Checked),
-                    new KeyValuePair<string, SignatureOption>("Checked and Mismatched", SignatureOption.Mismatched),
+                    new KeyValuePair<string, SignatureOption>("Checked and Matched", SignatureOption.CheckedAndMatched),
+                    new KeyValuePair<string, SignatureOption>("Checked and Mismatched", SignatureOption.CheckedAndMismatched),
                     new KeyValuePair<string, SignatureOption>("Not supported", SignatureOption.NotSupported),
                     new KeyValuePair<string, SignatureOption>("All", SignatureOption.All)
                 };
@@ -300,7 +300,7 @@ namespace QuameLix.ViewModels
                     SearchFilterCriteria.ModifiedDateOperator = dateOperator.Operator;
                     // None clears both dates. Otherwise each bound is parsed from its string form,
                     // and anything unparsable becomes null rather than throwing.
-                    if (SearchFilterCriteria.ModifiedDateOperator == FilterOperator.None) {
+                    if (SearchFilterCriteria.ModifiedDateOperator == FilterOperator.Ignore) {
                         SearchFilterCriteria.MinModDateFilter = null;
                         SearchFilterCriteria.MaxModDateFilter = null;
                     } else {
@@ -316,7 +316,7 @@ namespace QuameLix.ViewModels
                 SetProperty(ref sizeOperator, value);
                 if (SearchFilterCriteria != null && sizeOperator != null) {
                     SearchFilterCriteria.SizeOperator = sizeOperator.Operator;
-                    if (SearchFilterCriteria.SizeOperator == FilterOperator.None) {
+                    if (SearchFilterCriteria.SizeOperator == FilterOperator.Ignore) {
                         SearchFilterCriteria.MinSizeFilter = null;
                         SearchFilterCriteria.MaxSizeFilter = null;
                     } else {
@@ -335,7 +335,7 @@ namespace QuameLix.ViewModels
                 if (SearchFilterCriteria != null && percentOperator != null) {
                     if (SearchFilterCriteria != null && percentOperator != null) {
                         SearchFilterCriteria.PercentReadOperator = percentOperator.Operator;
-                        if (SearchFilterCriteria.PercentReadOperator == FilterOperator.None) {
+                        if (SearchFilterCriteria.PercentReadOperator == FilterOperator.Ignore) {
                             SearchFilterCriteria.MinPercentReadFilter = null;
                             SearchFilterCriteria.MaxPercentReadFilter = null;
                         } else {

@@ -150,7 +150,7 @@ namespace QuameLix.ViewModels
                     // reopens prefilled.
                     SelectedReport.SearchFilterCriteria = currentSearchFilterCriteria;
                     SelectedReport.SearchCriteria = currentSearchCriteria;
-                    messageHub.Publish(new SearchEvent());
+                    messageHub.Publish(new SearchEvent(null, null));
                 }, () => true);
             }
         }
@@ -164,7 +164,7 @@ namespace QuameLix.ViewModels
                     // Clearing both criteria makes the search form start empty.
                     SelectedReport.SearchFilterCriteria = null;
                     SelectedReport.SearchCriteria = null;
-                    messageHub.Publish(new SearchEvent());
+                    messageHub.Publish(new SearchEvent(null, null));
                 }, () => true);
             }
         }
@@ -406,7 +406,7 @@ namespace QuameLix.ViewModels
 
             switch (currentSearchFilterCriteria.ModifiedDateOperator)
             {
-                case FilterOperator.NoFilter:
+                case FilterOperator.Ignore:
                     progressTextBuilder.AppendLine("- Looking by any date");
                     progressTextBuilder.AppendLine();
                     break;
@@ -428,11 +428,11 @@ namespace QuameLix.ViewModels
 
             switch (currentSearchFilterCriteria.SizeOperator)
             {
-                case FilterOperator.NoFilter:
+                case FilterOperator.Ignore:
                     progressTextBuilder.AppendLine("- Looking by any size");
                     progressTextBuilder.AppendLine();
                     break;
-                case FilterOperator.LessThan:
+                case FilterOperator.Smaller:
                     progressTextBuilder.AppendLine($"- Looking by size smaller than {currentSearchFilterCriteria.MinSizeFilter}");
                     progressTextBuilder.AppendLine();
                     break;
@@ -440,7 +440,7 @@ namespace QuameLix.ViewModels
                     progressTextBuilder.AppendLine($"- Looking by size equal to {currentSearchFilterCriteria.MinSizeFilter}");
                     progressTextBuilder.AppendLine();
                     break;
-                case FilterOperator.MoreThan:
+                case FilterOperator.Larger:
                     progressTextBuilder.AppendLine($"- Looking by size more than {currentSearchFilterCriteria.MinSizeFilter}");
                     progressTextBuilder.AppendLine();
                     break;
@@ -460,11 +460,11 @@ namespace QuameLix.ViewModels
 
             switch (currentSearchFilterCriteria.PercentReadOperator)
             {
-                case FilterOperator.NoFilter:
+                case FilterOperator.Ignore:
                     progressTextBuilder.AppendLine("- Looking by any percent read");
                     progressTextBuilder.AppendLine();
                     break;
-                case FilterOperator.LessThan:
+                case FilterOperator.Smaller:
                     progressTextBuilder.AppendLine($"- Looking by percent read smaller than {currentSearchFilterCriteria.MinPercentReadFilter}%");
                     progressTextBuilder.AppendLine();
                     break;
@@ -472,7 +472,7 @@ namespace QuameLix.ViewModels
                     progressTextBuilder.AppendLine($"- Looking by percent read equal to {currentSearchFilterCriteria.MinPercentReadFilter}%");
                     progressTextBuilder.AppendLine();
                     break;
-                case FilterOperator.MoreThan:
+                case FilterOperator.Larger:
                     progressTextBuilder.AppendLine($"- Looking by percent read more than {currentSearchFilterCriteria.MinPercentReadFilter}%");
                     progressTextBuilder.AppendLine();
                     break;
@@ -484,19 +484,19 @@ namespace QuameLix.ViewModels
 
             switch (currentSearchFilterCriteria.SignaturesFilter)
             {
-                case SignatureOption.Ignore:
+                case SignatureOption.All:
                     progressTextBuilder.AppendLine("- Looking by any file signature");
                     progressTextBuilder.AppendLine();
                     break;
-                case SignatureOption.Match:
+                case SignatureOption.CheckedAndMatched:
                     progressTextBuilder.AppendLine("- Looking by checked and matched file signatures");
                     progressTextBuilder.AppendLine();
                     break;
-                case SignatureOption.Mismatch:
+                case SignatureOption.CheckedAndMismatched:
                     progressTextBuilder.AppendLine("- Looking by checked and mismatched file signatures");
                     progressTextBuilder.AppendLine();
                     break;
-                case SignatureOption.Unsupported:
+                case SignatureOption.NotSupported:
                     progressTextBuilder.AppendLine("- Looking by unsupported file signatures");
                     progressTextBuilder.AppendLine();
                     break;
