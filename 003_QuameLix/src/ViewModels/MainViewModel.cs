@@ -31,15 +31,15 @@ namespace QuameLix.ViewModels {
             navigationService.ViewRequested += (o, viewName) => { ActiveView = navigationService.CurrentView; };
 
             ActivateViewCommand = new RelayCommand<string>((p) => {
-                // The stored report is cleared before the switch. Because of that, the
-                // ReportContentsTree case always publishes a null report.
-                currentReportModel = null;
-
+                // Going back to the report lists clears the stored report; the ReportContentsTree
+                // case publishes it again.
                 switch (p) {
                     case "LoadReports":
+                        currentReportModel = null;
                         navigationService.NavigateTo("LoadReports");
                         break;
                     case "OpenReport":
+                        currentReportModel = null;
                         messageHub.Publish(new ReportsLoadedEvent());
                         break;
                     case "ReportContentsTree":

@@ -169,7 +169,7 @@ namespace QuameLix.ViewModels
                     IEnumerable<TreeItem> data = norrelixReportService.GetRootNodes(SelectedReport.Report, filterCancelSource).Where(x => x.Type != "File");
                     if (!data.Any())
                     {
-                        data.ToList().Add(new TreeItem(new ReportItem { Name = "No results", Type = "Directory" }, null, false));
+                        Root.Add(new TreeItem(new ReportItem { Name = "No results", Type = "Directory" }, null, false));
                     }
                     else
                     {
