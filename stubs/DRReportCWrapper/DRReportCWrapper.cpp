@@ -589,25 +589,37 @@ int32_t FirstOf(Report* rep, void* parent, int list, void** out)
     return OK;
 }
 
-int32_t NextOf(Report* rep, void* node, void** out)
+// A legacy report's top level is one list: the top's step children (its sessions), then its children.
+Entry* NextEntry(Report* rep, Entry* e, bool legacy)
+{
+    if (!legacy || e->next || e->parent != &rep->root)
+        return e->next;
+    for (Entry* s = rep->root.first[1]; s; s = s->next)
+        if (s == e)
+            return rep->root.first[0];
+    return nullptr;
+}
+
+int32_t NextOf(Report* rep, void* node, void** out, bool legacy = false)
 {
     if (!rep || !node || !out)
         return E_INVALID;
-    Entry* next = ((Node*)node)->entry->next;
+    Entry* next = NextEntry(rep, ((Node*)node)->entry, legacy);
     if (!next)
         return E_NOTFOUND;
     *out = NewNode(rep, next);
     return OK;
 }
 
-int32_t MoveInPlace(Report* rep, void* node)
+int32_t MoveInPlace(Report* rep, void* node, bool legacy = false)
 {
     if (!rep || !node)
         return E_INVALID;
     Node* n = (Node*)node;
-    if (!n->entry->next)
+    Entry* next = NextEntry(rep, n->entry, legacy);
+    if (!next)
         return E_NOTFOUND;
-    n->entry = n->entry->next;
+    n->entry = next;
     n->props = n->entry->props;
     return OK;
 }
@@ -1233,7 +1245,10 @@ EXPORT int32_t ILegacyReport_Delete(const char16_t* baseDir, const char16_t* bas
 
 EXPORT int32_t ILegacyReport_Compress(void* reportHandle, const ProgressCBs* progressCBs)
 {
-    return Compress((Report*)reportHandle, progressCBs);
+    Report* rep = (Report*)reportHandle;
+    if (rep && rep->readOnly)
+        return E_READONLY;
+    return Compress(rep, progressCBs);
 }
 
 EXPORT int32_t ILegacyReport_GetCurrentSize(void* reportHandle, uint64_t* size)
@@ -1266,7 +1281,9 @@ EXPORT int32_t ILegacyReport_CloseEntry(void* reportHandle, void* nodeHandle)
 
 EXPORT int32_t ILegacyReport_GetChild(void* reportHandle, void* parentHandle, void** nodeHandle)
 {
-    return FirstOf((Report*)reportHandle, parentHandle, 0, nodeHandle);
+    Report* rep = (Report*)reportHandle;
+    int list = rep && !parentHandle && rep->root.first[1] ? 1 : 0;
+    return FirstOf(rep, parentHandle, list, nodeHandle);
 }
 
 EXPORT int32_t ILegacyReport_GetStepChild(void* reportHandle, void* parentHandle, void** nodeHandle)
@@ -1276,12 +1293,12 @@ EXPORT int32_t ILegacyReport_GetStepChild(void* reportHandle, void* parentHandle
 
 EXPORT int32_t ILegacyReport_GetNext(void* reportHandle, void* nodeHandle, void** nextHandle)
 {
-    return NextOf((Report*)reportHandle, nodeHandle, nextHandle);
+    return NextOf((Report*)reportHandle, nodeHandle, nextHandle, true);
 }
 
 EXPORT int32_t ILegacyReport_MoveNext(void* reportHandle, void* nodeHandle)
 {
-    return MoveInPlace((Report*)reportHandle, nodeHandle);
+    return MoveInPlace((Report*)reportHandle, nodeHandle, true);
 }
 
 // ===================== ILegacyNode (read-only) =====================

@@ -115,10 +115,14 @@ namespace Tests.DRReportDNC
 
             Assert.Equal(0, LegacyReport.LegacyLoadLibraries());
             using var report = LegacyReport.Open(dir.Path, "old.odr", true);
-            // The legacy top level gives no step children, so the session's tree is reached by id.
+            // The legacy top level gives no step children: its sessions are listed by GetChild(null).
             Assert.Null(report.GetStepChild(null));
-            var docs = report.GetNode(2);
+            var session = report.GetChild(null);
+            Assert.Equal(NodeType.Session, session.Type);
+            Assert.False(report.MoveNext(session));
+            var docs = report.GetChild(session);
             Assert.Equal(NodeType.Directory, docs.Type);
+            Assert.Equal("top.txt", report.GetNext(docs).GetPropertyString(PropertyTag.Name));
             var file = report.GetChild(docs);
             Assert.True(report.MoveNext(file));
             Assert.Equal("b.bin", file.GetPropertyString(PropertyTag.Name));
@@ -126,8 +130,10 @@ namespace Tests.DRReportDNC
             Assert.Empty(file.GetPropertyBinary(PropertyTag.ThumbnailImage));
             Assert.Equal(6, file.GetIds().Length);
             Assert.Equal(4UL, report.GetHeaderInfo().TotalFiles);
+            Assert.Equal("docs", report.GetNode(docs.GetHandle()).GetPropertyString(PropertyTag.Name));
             docs.Close();
 
+            Assert.Throws<DRReportException>(() => report.Compress());
             Assert.Throws<NotSupportedException>(() => report.Save());
             Assert.Throws<NotSupportedException>(() => report.CreateNode(null, null));
             Assert.Throws<NotSupportedException>(() => file.SetProperty(PropertyTag.Name, "x"));

@@ -74,10 +74,10 @@ namespace Tests.Norrelix
             Assert.Equal("\\", enumerator.Current.Name);
         }
 
-        private string Export(FilterCriteria filter = null, SearchCriteria search = null, IEnumerable<Tuple<ReportItem, string>> selected = null, int bufferSize = 1 << 16)
+        private string Export(FilterCriteria filter = null, SearchCriteria search = null, IEnumerable<Tuple<ReportItem, string>> selected = null, int bufferSize = 1 << 16, IReport from = null)
         {
             var formatter = new TxtTextFormatter(CultureInfo.InvariantCulture, 0);
-            using var stream = new OdrTxtStream(report, formatter, filter, search, selected);
+            using var stream = new OdrTxtStream(from ?? report, formatter, filter, search, selected);
             var text = new MemoryStream();
             var buffer = new byte[bufferSize];
             int read;
@@ -120,6 +120,13 @@ namespace Tests.Norrelix
                 "Files with I/O errors:\t1\t300 bytes", "");
             Assert.EndsWith(expected, text);
             Assert.Equal(text.Length, Export().Length);
+
+            var bytes = File.ReadAllBytes(dir.File("sample.odr"));
+            bytes[8] = 2;
+            File.WriteAllBytes(dir.File("legacy.odr"), bytes);
+            using var legacy = new ReportHandler().OpenReport(dir.Path, "legacy.odr");
+            Assert.IsType<LegacyReport>(legacy);
+            Assert.Equal(text, Export(from: legacy));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Tests.Norrelix
             using (var legacy = handler.OpenReport(dir.Path, "old.odr"))
             {
                 Assert.IsType<LegacyReport>(legacy);
-                Assert.Equal("loose.txt", legacy.GetChild(null).GetPropertyString(PropertyTag.Name));
+                Assert.Equal("\\", legacy.GetChild(null).GetPropertyString(PropertyTag.Name));
             }
             Assert.Null(handler.OpenReport(dir.Path, "other.odr"));
 
