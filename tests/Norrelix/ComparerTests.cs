@@ -28,6 +28,7 @@ namespace Tests.Norrelix
         {
             Assert.True(Check(null, File()));
             Assert.True(Check(new FilterCriteria(), File()));
+            Assert.True(Check(new FilterCriteria { NameFilter = "" }, File()));
             Assert.True(Check(new FilterCriteria { NameFilter = "photo*" }, File()));
             Assert.False(Check(new FilterCriteria { NameFilter = "photo" }, File()));
             Assert.False(Check(new FilterCriteria { NameFilter = "p?oto*" }, File()));

@@ -129,7 +129,7 @@ namespace Norrelix.Reports
 
         private bool CheckName(string name)
         {
-            if (filterCriteria.NameFilter == null || filterCriteria.NameFilter.Equals("*"))
+            if (string.IsNullOrEmpty(filterCriteria.NameFilter) || filterCriteria.NameFilter.Equals("*"))
             {
                 return true;
             }
