@@ -53,9 +53,10 @@ namespace QuameLix.Models
         public string Name => ReportItem.Name;
 
         /// <summary>
-        /// The names from the root down, joined by '\'.
+        /// The folder path as the text report prints it: the top-level session "\" gives "", any
+        /// other item adds "\" and its name to its parent's path.
         /// </summary>
-        public string Path => Parent == null ? Name : Parent.Path + "\\" + Name;
+        public string Path => Parent == null && Name == "\\" ? "" : Parent?.Path + "\\" + Name;
 
         /// <summary>
         /// The item ids from the root down, joined by '\'.
@@ -121,9 +122,9 @@ namespace QuameLix.Models
 
         private ulong ReadSize() => ReportItem.Size ?? 0;
 
-        // As the filters class files: under 100 percent read is partial, a missing value counts
-        // as 0.
-        private bool ReadIsPartial() => (ReportItem.PercentRead ?? 0) < 100;
+        // As the filters class files: under 100 percent read with a size above 0 is partial, a
+        // missing value counts as 0.
+        private bool ReadIsPartial() => (ReportItem.PercentRead ?? 0) < 100 && ReadSize() > 0;
 
         private bool ReadIsSuspect() => ((EItemProperties)(ReportItem.Flags ?? 0) & RepairableConditions) != 0;
     }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Norrelix.Types;
 
 namespace QuameLix.Views
@@ -43,6 +44,29 @@ namespace QuameLix.Views
             viewModel.SizeOperator = viewModel.SizeOperator;
             viewModel.PercentOperator = viewModel.PercentOperator;
         }
+
+        /// <summary>
+        /// Sets the view model's error flags from the fields as they change, so Apply stays
+        /// disabled until the values are right: an operator other than Ignore needs its value
+        /// (Between: both), sizes and percents are whole numbers, and a percent is at most 100.
+        /// </summary>
+        private void Fields_Changed(object sender, RoutedEventArgs e)
+        {
+            if (DataContext == null) return;
+            dynamic viewModel = DataContext;
+            viewModel.DateHasErrors = HasErrors(DateOperatorBox, DateFrom.SelectedDate.HasValue, DateTo.SelectedDate.HasValue);
+            viewModel.SizeHasErrors = HasErrors(SizeOperatorBox, ulong.TryParse(SizeFrom.Text, out _), ulong.TryParse(SizeTo.Text, out _));
+            viewModel.PercentHasErrors = HasErrors(PercentOperatorBox, IsPercent(PercentFrom.Text), IsPercent(PercentTo.Text));
+            CommandManager.InvalidateRequerySuggested();
+        }
+
+        private static bool HasErrors(ComboBox operatorBox, bool startIsValid, bool endIsValid)
+        {
+            var chosen = operatorBox.SelectedValue is FilterOperator op ? op : FilterOperator.Ignore;
+            return chosen != FilterOperator.Ignore && (!startIsValid || (chosen == FilterOperator.Between && !endIsValid));
+        }
+
+        private static bool IsPercent(string text) => uint.TryParse(text, out uint percent) && percent <= 100;
 
         private void Condition_Loaded(object sender, RoutedEventArgs e)
         {

@@ -42,8 +42,8 @@ namespace QuameLix.Views
                 {
                     folder.Parent.IsExpanded = true;
                 }
+                // The selection handler shows the folder.
                 folder.IsSelected = true;
-                ShowFolder(folder);
             }
         }
 

@@ -13,6 +13,16 @@ namespace QuameLix.Views
 
         private SearchViewModel ViewModel => (SearchViewModel)DataContext;
 
+        /// <summary>
+        /// Whichever of the list and the thumbnails is shown.
+        /// </summary>
+        private ListBox Shown => Results.Visibility == Visibility.Visible ? Results : Thumbnails;
+
+        private void OpenFolder_Click(object sender, RoutedEventArgs e)
+        {
+            ViewHelpers.Run(ViewModel.OpenFolderCommand, Shown.SelectedItem);
+        }
+
         private void SaveResults_Click(object sender, RoutedEventArgs e)
         {
             ViewHelpers.Run(ViewModel.DownloadSearchResultsCommand, ViewHelpers.AskTextFile(ViewModel.SelectedReport?.ReportName));
@@ -20,8 +30,7 @@ namespace QuameLix.Views
 
         private void SaveSelected_Click(object sender, RoutedEventArgs e)
         {
-            var selected = Results.Visibility == Visibility.Visible ? Results.SelectedItems : Thumbnails.SelectedItems;
-            ViewHelpers.SaveSelected(ViewModel.DownloadPartialTxtReportCommand, selected, ViewModel.SelectedReport?.ReportName);
+            ViewHelpers.SaveSelected(ViewModel.DownloadPartialTxtReportCommand, Shown.SelectedItems, ViewModel.SelectedReport?.ReportName);
         }
     }
 }
