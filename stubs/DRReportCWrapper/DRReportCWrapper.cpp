@@ -653,6 +653,8 @@ int32_t Compress(Report* rep, const ProgressCBs* cbs)
 {
     if (!rep)
         return E_INVALID;
+    if (rep->readOnly)
+        return E_READONLY;
     if (cbs && cbs->Begin)
         cbs->Begin();
     bool was = rep->compressed;
@@ -807,10 +809,7 @@ EXPORT int32_t IReport_Save(void* reportHandle)
 
 EXPORT int32_t IReport_Compress(void* reportHandle, const ProgressCBs* progressCBs)
 {
-    Report* rep = (Report*)reportHandle;
-    if (rep && rep->readOnly)
-        return E_READONLY;
-    return Compress(rep, progressCBs);
+    return Compress((Report*)reportHandle, progressCBs);
 }
 
 EXPORT int32_t IReport_GetCurrentSize(void* reportHandle, uint64_t* size)
@@ -1245,10 +1244,7 @@ EXPORT int32_t ILegacyReport_Delete(const char16_t* baseDir, const char16_t* bas
 
 EXPORT int32_t ILegacyReport_Compress(void* reportHandle, const ProgressCBs* progressCBs)
 {
-    Report* rep = (Report*)reportHandle;
-    if (rep && rep->readOnly)
-        return E_READONLY;
-    return Compress(rep, progressCBs);
+    return Compress((Report*)reportHandle, progressCBs);
 }
 
 EXPORT int32_t ILegacyReport_GetCurrentSize(void* reportHandle, uint64_t* size)
