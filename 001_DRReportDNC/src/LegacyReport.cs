@@ -278,13 +278,14 @@ namespace DRReportDNC
                     reportHandle = IntPtr.Zero;
                 }
 
+                // Deletion follows Close and Free, so the report handle is released before its file
+                // is removed, and runs once, like them.
+                if (deleteOnClose)
+                {
+                    LegacyReportPInvoke.Delete(baseDir, baseFileName);
+                }
+
                 disposedValue = true;
-            }
-            // Deletion follows Close and Free, so the report handle is released before its file is
-            // removed.
-            if (deleteOnClose)
-            {
-                LegacyReportPInvoke.Delete(baseDir, baseFileName);
             }
         }
 

@@ -47,11 +47,16 @@ namespace DRReportDNC
         public Report(string baseDir, string baseFileName, ReportCreateParams createParams, bool overwriteExisting = false, bool deleteOnClose = false) :
             this(baseDir, baseFileName, deleteOnClose)
         {
+            bool existed = File.Exists(Path.Combine(baseDir, baseFileName));
             int error = ReportPInvoke.Create(baseDir, baseFileName, createParams, overwriteExisting, out reportHandle);
             if (error != 0)
             {
-                // Removes anything left by the failed create before throwing.
-                ReportPInvoke.Delete(baseDir, baseFileName);
+                // Removes anything left by the failed create before throwing, but not a report
+                // that was there before and was not to be overwritten.
+                if (overwriteExisting || !existed)
+                {
+                    ReportPInvoke.Delete(baseDir, baseFileName);
+                }
 
                 throw new DRReportException(string.Format("Error {0} while creating report '{1}\\{2}'", error, baseDir, baseFileName)); 
             }
@@ -288,15 +293,13 @@ namespace DRReportDNC
                     reportHandle = IntPtr.Zero;
                 }
 
+                if (deleteOnClose)
+                {
+                    ReportPInvoke.Delete(baseDir, baseFileName);
+                }
+
                 disposedValue = true;
             }
-            // This check is outside the disposedValue guard, so deletion runs on every Dispose
-            // call, including the one from the finalizer.
-            if (deleteOnClose)
-            {
-                ReportPInvoke.Delete(baseDir, baseFileName);
-            }
-
         }
 
         ~Report()

@@ -244,6 +244,10 @@ namespace Tests.DRReportDNC
 
             Assert.Throws<DRReportException>(() => Report.Open(dir.Path, "missing.odr", true));
             Assert.Throws<DRReportException>(() => new Report(dir.Path, "run.odr", Params()));
+            using (var kept = Report.Open(dir.Path, "run.odr", true))
+            {
+                Assert.Equal(4UL, kept.GetHeaderInfo().TotalFiles);
+            }
 
             using (new Report(dir.Path, "temp.odr", Params(), deleteOnClose: true))
             {
