@@ -141,6 +141,8 @@ namespace Tests.Norrelix
 
             var search = Export(new FilterCriteria(), new SearchCriteria { Extensions = ".bin;.dat", CaseSensitive = true });
             Assert.Contains("Match case:\tOn", search);
+            Assert.Contains("\n\tAll\n", search);
+            Assert.Contains("\n\tFolders and sessions\n", Export(new FilterCriteria(), new SearchCriteria { IncludeFiles = false }));
             Assert.Contains("Extensions:\t.bin;.dat", search);
             Assert.Contains(Line("b.bin", "300", "40", "Partial") + "\n" + Line("c.dat", "20", "100", "Repaired", condition: "<D") + "\n\n2 files", search);
             Assert.DoesNotContain("a.txt", search);

@@ -24,6 +24,10 @@ namespace Tests.Norrelix
             var handler = new ReportHandler();
             Assert.Equal(3u, handler.GetReportVersion(dir.File("new.odr")));
             Assert.Equal(2u, handler.GetReportVersion(dir.File("old.odr")));
+            using (File.Open(dir.File("new.odr"), FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal(3u, handler.GetReportVersion(dir.File("new.odr")));
+            }
             using (var current = handler.OpenReport(dir.Path, "new.odr"))
             {
                 Assert.IsType<Report>(current);

@@ -108,13 +108,14 @@ namespace Norrelix.Enumerators
                     // Read length
                     ushort ltmp = BitConverter.ToUInt16(propertyBinary, X);
 
-                    if ((X + ltmp) > propertyBinary.Length)
+                    if ((X + 2 + ltmp) > propertyBinary.Length)
                         throw new Exception("Invalid media id format on session");
 
                     string medId = buffer.GetString(propertyBinary, (X + 2), ltmp);
 
-                    // A trailing NUL character stored as part of the id is dropped.
-                    if (medId[medId.Length - 1] == 0)
+                    // A trailing NUL character stored as part of the id is dropped; an empty id stays
+                    // empty.
+                    if (medId.Length > 0 && medId[medId.Length - 1] == 0)
                     {
                         medId = medId.Remove(medId.Length - 1);
                     }

@@ -40,7 +40,7 @@ namespace Norrelix.Reports
         public uint GetReportVersion(string reportPath)
         {
             uint ver = 0;
-            using (var reader = new BinaryReader(File.Open(reportPath, FileMode.Open)))
+            using (var reader = new BinaryReader(File.Open(reportPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
                 // report version is stored at offset 8
                 reader.BaseStream.Position = 8;

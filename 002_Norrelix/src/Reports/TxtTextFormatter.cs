@@ -579,7 +579,7 @@ namespace Norrelix.Reports
                 string whatWeSearch = GetLocalizedString("IDS_REPORT_ALL");
 
                 // Exactly one of files, folders or sessions picks the matching "only" text;
-                // combinations fall to the pairs below.
+                // two pick the pair below, and all three keep "all".
                 if (searchCriteria.IncludeFiles && !searchCriteria.IncludeFolders && !searchCriteria.IncludeSessions)
                 {
                     whatWeSearch = GetLocalizedString("IDS_REPORT_FILES_ONLY");
@@ -592,13 +592,17 @@ namespace Norrelix.Reports
                 {
                     whatWeSearch = GetLocalizedString("IDS_REPORT_SESSIONS_ONLY");
                 }
-                else if(searchCriteria.IncludeFiles && searchCriteria.IncludeFolders)
+                else if(searchCriteria.IncludeFiles && searchCriteria.IncludeFolders && !searchCriteria.IncludeSessions)
                 {
                     whatWeSearch = GetLocalizedString("IDS_REPORT_FILES_AND_FOLDERS");
                 }
-                else if (searchCriteria.IncludeFiles && searchCriteria.IncludeSessions)
+                else if (searchCriteria.IncludeFiles && searchCriteria.IncludeSessions && !searchCriteria.IncludeFolders)
                 {
                     whatWeSearch = GetLocalizedString("IDS_REPORT_FILES_AND_SESSIONS");
+                }
+                else if (searchCriteria.IncludeFolders && searchCriteria.IncludeSessions && !searchCriteria.IncludeFiles)
+                {
+                    whatWeSearch = GetLocalizedString("IDS_REPORT_FOLDERS_AND_SESSIONS");
                 }
 
                 sb.AppendFormat(searchFormat, GetLocalizedString("IDS_REPORT_SEARCH_LABEL"), // `Search settings:` 
