@@ -129,6 +129,8 @@ namespace QuameLix.Services
             CancelTokenSource = new CancellationTokenSource();
             var buffSize = 1024 * 1024; // 1 MB
             var buff = new byte[buffSize];
+            var decoder = Encoding.UTF8.GetDecoder();
+            var chars = new char[Encoding.UTF8.GetMaxCharCount(buffSize)];
             int nextItem = 0;
             IEnumerable<Tuple<ReportItem, string>> partialReports = null;
             if (selectedItems != null)
@@ -152,9 +154,9 @@ namespace QuameLix.Services
                     while ((nextItem = odrTxtStream.Read(buff, 0, buffSize)) > 0
                         && !CancelTokenSource.Token.IsCancellationRequested)
                     {
-                        // Decoding each 1 MB chunk separately can split a multibyte UTF-8
-                        // character that straddles two reads.
-                        await sw.WriteAsync(Encoding.UTF8.GetString(buff, 0, nextItem).ToCharArray());
+                        // One decoder for the whole export keeps a multibyte UTF-8 character
+                        // that straddles two reads until its last byte arrives.
+                        await sw.WriteAsync(chars, 0, decoder.GetChars(buff, 0, nextItem, chars, 0));
                     }
                 }
             }

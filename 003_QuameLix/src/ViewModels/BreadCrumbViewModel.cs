@@ -123,13 +123,13 @@ namespace QuameLix.ViewModels
                             await _norrelixReportService.SaveAsTextAsync(CurrentReport.Report, p, null, CurrentReport.SearchFilterCriteria, CurrentReport.SearchCriteria);
                         else await _norrelixReportService.SaveAsTextAsync(CurrentReport.Report, p, null, CurrentReport.FiltersEnabled ? CurrentReport.FilterCriteria : null, null);
                     }
-                    catch (PathTooLongException e)
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                     {
-                        // Only an over-long path is reported to the user; any other exception
-                        // escapes the async lambda and the progress dialog is not told to close.
+                        // A path, I/O or access error is reported to the user, and the progress
+                        // dialog is still told to close below.
                         _messageHub.Publish(new ShowErrorMessageEvent() { Message = e.Message });
                     }
-                    // Runs after a handled path error too, so the progress dialog switches to its
+                    // Runs after a handled save error too, so the progress dialog switches to its
                     // finished state even when nothing was written.
                     _messageHub.Publish((CloseDownloadProgressEvent)null);
                 }, x => !string.IsNullOrEmpty(x)&& CurrentReport != null);

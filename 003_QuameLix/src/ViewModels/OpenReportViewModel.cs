@@ -36,15 +36,14 @@ namespace QuameLix.ViewModels
             Download = new RelayCommand<string>(async (p) => {
 
                 // The progress event goes out before the save, and the close event after it on
-                // both the success and path-too-long routes; any other exception escapes before
-                // the close is published.
+                // both the success and the path, I/O or access error routes.
                 MessageHub.Publish<SaveReportEvent>(null);
 
                 try
                 {
                     await reportService.SaveAsTextAsync(CurrentItem.Report, p, null, null, null);
                 }
-                catch (PathTooLongException e) {
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) {
                     MessageHub.Publish(new ShowErrorMessageEvent() { Message = e.Message });
                 }
 

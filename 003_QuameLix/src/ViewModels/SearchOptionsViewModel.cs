@@ -15,9 +15,9 @@ using Norrelix.Types;
 namespace QuameLix.ViewModels
 {
     /// <summary>
-    /// Dialog that edits a report's search and filter criteria. Every bound property setter writes
-    /// straight through to SearchCriteria or SearchFilterCriteria, so those objects always hold the
-    /// dialog's current state.
+    /// Dialog that edits copies of a report's search and filter criteria. Every bound property
+    /// setter writes straight through to SearchCriteria or SearchFilterCriteria, so those copies
+    /// always hold the dialog's current state; Apply hands them to the report.
     /// </summary>
     public class SearchOptionsViewModel : ViewModelBase, IDialogViewModel
     {
@@ -39,8 +39,7 @@ namespace QuameLix.ViewModels
 
             InitializeExtensions();
 
-            // If the report already has search criteria, those same instances are edited in place.
-            // A cancelled dialog can therefore still leave changes on the report.
+            // The report's criteria are copied, so a cancelled dialog leaves the report as it was.
             FillSearchCriteria(report.SearchCriteria, report.FilterCriteria, report.SearchFilterCriteria);
             ((ObjectDataProvider)App.Current.FindResource("RepairableConditionsEnumValues")).Refresh();
         }
@@ -51,10 +50,10 @@ namespace QuameLix.ViewModels
         /// the write-through while its target is null.
         /// </summary>
         private void FillSearchCriteria(SearchCriteria searchCriteria = null, FilterCriteria filterCriteria = null, FilterCriteria searchFilterCriteria = null) {
-            SearchCriteria = searchCriteria ?? new SearchCriteria();
-            // An existing search filter wins. Failing that, the report's plain filter is copied,
-            // so edits here never touch the view filter itself.
-            SearchFilterCriteria = searchFilterCriteria ?? (filterCriteria != null ? new FilterCriteria(filterCriteria) : new FilterCriteria());
+            SearchCriteria = new SearchCriteria(searchCriteria);
+            // An existing search filter wins. Failing that, the report's plain filter is copied;
+            // either way edits here touch only the copy.
+            SearchFilterCriteria = new FilterCriteria(searchFilterCriteria ?? filterCriteria);
 
             // Setting SizeOperator re-parses StartValue and EndValue back into the criteria. For
             // an operator of None both bounds are cleared.

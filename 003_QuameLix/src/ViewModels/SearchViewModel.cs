@@ -35,6 +35,7 @@ namespace QuameLix.ViewModels
         private List<TreeItem> searchBatchList = new List<TreeItem>();
         private IDialogService dialogService;
         private INavigationService navigationService;
+        private IReport currentSearchReport;
         private SearchCriteria currentSearchCriteria;
         private FilterCriteria currentSearchFilterCriteria;
         private uint batchLoadValue;
@@ -129,7 +130,7 @@ namespace QuameLix.ViewModels
                         // Saves the report filtered by the criteria of the current search.
                         await norrelixReportService.SaveAsTextAsync(SelectedReport.Report, p, null, SelectedReport.SearchFilterCriteria, SelectedReport.SearchCriteria);
                     }
-                    catch (PathTooLongException e)
+                    catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                     {
                         messageHub.Publish(new ShowErrorMessageEvent() { Message = e.Message });
                     }
@@ -175,9 +176,11 @@ namespace QuameLix.ViewModels
             {
                 return new RelayCommand(() =>
                 {
-                    // Throws if no search has started yet, because SearchCancelSource is still
-                    // null.
-                    SearchCancelSource.Cancel();
+                    // Only a running search is stopped; its source is disposed once it ends.
+                    if (SearchInProgress)
+                    {
+                        SearchCancelSource.Cancel();
+                    }
                 }, () => true);
             }
         }
@@ -196,7 +199,7 @@ namespace QuameLix.ViewModels
                             await norrelixReportService.SaveAsTextAsync(SelectedReport.Report, reportData.DownloadPath, reportData.SelectedItems,
                                 selectedReportFile.FiltersEnabled ? selectedReportFile.FilterCriteria : null, null);
                         }
-                        catch (PathTooLongException e)
+                        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                         {
                             messageHub.Publish(new ShowErrorMessageEvent() { Message = e.Message });
                         }
@@ -280,8 +283,9 @@ namespace QuameLix.ViewModels
                 await Task.Delay(500);
             }
 
-            // Snapshots the criteria so a later edit on SelectedReport does not change the
-            // progress text.
+            // Snapshots the report and criteria so a later edit on SelectedReport, or another
+            // report selected, changes neither the progress text nor the running walk.
+            currentSearchReport = SelectedReport.Report;
             currentSearchCriteria = SelectedReport.SearchCriteria;
             currentSearchFilterCriteria = SelectedReport.SearchFilterCriteria;
             
@@ -296,13 +300,14 @@ namespace QuameLix.ViewModels
             // afterwards.
             using (SearchCancelSource = new CancellationTokenSource())
             {
+                try
                 {
                     // Set before the work starts so that a new search or a stop request can see
                     // it.
                     SearchInProgress = true;
                     await Task.Run(async () =>
                     {
-                        var rootNodes = norrelixReportService.GetRootNodes(SelectedReport.Report, SearchCancelSource);
+                        var rootNodes = norrelixReportService.GetRootNodes(currentSearchReport, SearchCancelSource);
                         foreach(TreeItem item in rootNodes)
                         {
                             await WalkTree(item);
@@ -310,8 +315,15 @@ namespace QuameLix.ViewModels
                         
                         // Flushes the last partial batch; full batches were already added inside
                         // WalkTree.
-                        SearchResults.AddRange(searchBatchList);
+                        lock (searchResultsLock)
+                        {
+                            SearchResults.AddRange(searchBatchList);
+                        }
                     });
+                }
+                finally
+                {
+                    // Cleared however the task ends, so the next search does not wait forever.
                     SearchInProgress = false;
                 }
             }
@@ -325,8 +337,8 @@ namespace QuameLix.ViewModels
         {
             await Task.Run(async () => 
             {
-                var searchResult = norrelixReportService.GetSearchResults(SelectedReport.Report, item, false,
-                    SearchCancelSource, selectedReportFile.SearchFilterCriteria, selectedReportFile.SearchCriteria);
+                var searchResult = norrelixReportService.GetSearchResults(currentSearchReport, item, false,
+                    SearchCancelSource, currentSearchFilterCriteria, currentSearchCriteria);
 
                 foreach (SearchItem s in searchResult)
                 {
@@ -340,7 +352,10 @@ namespace QuameLix.ViewModels
                         // SearchResults at once, which limits UI updates.
                         if (searchBatchList.Count == batchLoadValue)
                         {
-                            SearchResults.AddRange(searchBatchList);
+                            lock (searchResultsLock)
+                            {
+                                SearchResults.AddRange(searchBatchList);
+                            }
                             searchBatchList.Clear();
                         }
                     }

@@ -105,7 +105,8 @@ namespace QuameLix.ViewModels
         {
             if (receivedArgs.selectedReport.TotalFiles == 0 && receivedArgs.selectedReport.TotalDirectories == 0 && receivedArgs.selectedReport.TotalSessions == 0)
             {
-                throw new Exception("Selected report is empty!");
+                messageHub.Publish(new ShowErrorMessageEvent() { Message = "Selected report is empty!" });
+                return;
             }
             SelectedReport = receivedArgs.selectedReport;
             SelectedReport.FilterCriteria = null;
@@ -614,7 +615,7 @@ namespace QuameLix.ViewModels
                         {
                             await norrelixReportService.SaveAsTextAsync(SelectedReport.Report, reportData.DownloadPath, reportData.SelectedItems, SelectedReport.FiltersEnabled ? SelectedReport.FilterCriteria : null, null);
                         }
-                        catch (PathTooLongException e)
+                        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                         {
                             messageHub.Publish(new ShowErrorMessageEvent
                             {
@@ -847,10 +848,11 @@ namespace QuameLix.ViewModels
                 // of reusing a partial list.
                 item.LoadCancelled = getChildItemsCancelSource.IsCancellationRequested;
                 item.IsLoading = false;
+                // The source is replaced after every load that ran, so a cancel issued for one
+                // load does not carry into the next, and a request for a folder already loading
+                // leaves the running load's source in place.
+                getChildItemsCancelSource = new CancellationTokenSource();
             }
-            // The source is replaced after every call, so a cancel issued for one load does not
-            // carry into the next.
-            getChildItemsCancelSource = new CancellationTokenSource();
 
         }
 
