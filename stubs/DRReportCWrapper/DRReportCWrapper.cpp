@@ -1044,6 +1044,17 @@ EXPORT void IPropEnum_Free(void* enumHandle)
     delete (PropEnum*)enumHandle;
 }
 
+// The raw form of the list stored in a node's Binary property, for both list kinds' Load.
+int32_t LoadListBlob(void* nodeHandle, uint16_t propId, Bytes& raw)
+{
+    if (!nodeHandle || PropType(propId) != TBinary)
+        return E_INVALID;
+    const Bytes* blob = Find(&((Node*)nodeHandle)->props, propId);
+    if (!blob)
+        return E_NOTFOUND;
+    return UnpackBlob(*blob, raw) ? OK : E_FORMAT;
+}
+
 // ===================== IArrayProp =====================
 
 EXPORT void* IArrayProp_Alloc()
@@ -1059,14 +1070,12 @@ EXPORT void IArrayProp_Free(void* arrayHandle)
 EXPORT int32_t IArrayProp_Load(void* arrayHandle, void* nodeHandle, uint16_t propId)
 {
     ArrayProp* a = (ArrayProp*)arrayHandle;
-    if (!a || !nodeHandle || PropType(propId) != TBinary)
+    if (!a)
         return E_INVALID;
-    const Bytes* blob = Find(&((Node*)nodeHandle)->props, propId);
-    if (!blob)
-        return E_NOTFOUND;
     Bytes raw;
-    if (!UnpackBlob(*blob, raw))
-        return E_FORMAT;
+    int32_t error = LoadListBlob(nodeHandle, propId, raw);
+    if (error != OK)
+        return error;
     Reader r{raw.data(), raw.size()};
     uint16_t count = r.Get<uint16_t>();
     ArrayProp values;
@@ -1143,14 +1152,12 @@ EXPORT void IObjectList_Free(void* listHandle)
 EXPORT int32_t IObjectList_Load(void* listHandle, void* nodeHandle, uint16_t propId)
 {
     ObjectList* l = (ObjectList*)listHandle;
-    if (!l || !nodeHandle || PropType(propId) != TBinary)
+    if (!l)
         return E_INVALID;
-    const Bytes* blob = Find(&((Node*)nodeHandle)->props, propId);
-    if (!blob)
-        return E_NOTFOUND;
     Bytes raw;
-    if (!UnpackBlob(*blob, raw))
-        return E_FORMAT;
+    int32_t error = LoadListBlob(nodeHandle, propId, raw);
+    if (error != OK)
+        return error;
     Reader r{raw.data(), raw.size()};
     uint16_t count = r.Get<uint16_t>();
     ObjectList objects;
