@@ -93,37 +93,37 @@ namespace Norrelix.Enumerators
         {
             var result = new List<string>();
 
-            var buffer = new UnicodeEncoding();
+            var encoding = new UnicodeEncoding();
 
             if (sessionNode.GetPropSize(PropertyTag.MediaIds) > 0)
             {
                 byte[] propertyBinary = sessionNode.GetPropertyBinary(PropertyTag.MediaIds);
 
-                int X = 0;
+                int offset = 0;
 
                 // The loop needs at least one byte beyond the length field; a trailing fragment
                 // shorter than that is ignored.
-                while ((X + 2) < propertyBinary.Length)
+                while ((offset + 2) < propertyBinary.Length)
                 {
                     // Read length
-                    ushort ltmp = BitConverter.ToUInt16(propertyBinary, X);
+                    ushort length = BitConverter.ToUInt16(propertyBinary, offset);
 
-                    if ((X + 2 + ltmp) > propertyBinary.Length)
+                    if ((offset + 2 + length) > propertyBinary.Length)
                         throw new Exception("Invalid media id format on session");
 
-                    string medId = buffer.GetString(propertyBinary, (X + 2), ltmp);
+                    string mediaId = encoding.GetString(propertyBinary, (offset + 2), length);
 
                     // A trailing NUL character stored as part of the id is dropped; an empty id stays
                     // empty.
-                    if (medId.Length > 0 && medId[medId.Length - 1] == 0)
+                    if (mediaId.Length > 0 && mediaId[mediaId.Length - 1] == 0)
                     {
-                        medId = medId.Remove(medId.Length - 1);
+                        mediaId = mediaId.Remove(mediaId.Length - 1);
                     }
 
-                    result.Add(medId);
+                    result.Add(mediaId);
 
                     // Advances past both the length field and the string bytes.
-                    X += (2 + ltmp);
+                    offset += (2 + length);
                 }
             }
 
@@ -202,7 +202,7 @@ namespace Norrelix.Enumerators
                             {
                                 access = (x) =>
                                 {
-                                    return GetLegacyMediaIds(currentNode).Select(s => new MediaNode() { ItemId = s }).ToList().ToArray();
+                                    return GetLegacyMediaIds(currentNode).Select(s => new MediaNode() { ItemId = s }).ToArray();
                                 };
                             }
                             else

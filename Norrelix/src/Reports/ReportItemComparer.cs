@@ -55,8 +55,8 @@ namespace Norrelix.Reports
             {
                 if (!reportItem.Type.Equals("File") ||
                     (reportItem.Size == null || !CheckValueCriteria(reportItem.Size.Value, filterCriteria.SizeOperator,
-                        (ulong)(filterCriteria.MinSizeFilter.HasValue ? (long)filterCriteria.MinSizeFilter : 0),
-                        (ulong)(filterCriteria.MaxSizeFilter.HasValue ? (long)filterCriteria.MaxSizeFilter : 0))))
+                        filterCriteria.MinSizeFilter ?? 0,
+                        filterCriteria.MaxSizeFilter ?? 0)))
                 {
                     return false;
                 }
@@ -66,8 +66,8 @@ namespace Norrelix.Reports
             {
                 if (!reportItem.Type.Equals("File") ||
                     (reportItem.PercentRead == null || !CheckValueCriteria(reportItem.PercentRead.Value, filterCriteria.PercentReadOperator,
-                        (uint)(filterCriteria.MinPercentReadFilter.HasValue ? (int)filterCriteria.MinPercentReadFilter : 0),
-                        (uint)(filterCriteria.MaxPercentReadFilter.HasValue ? (int)filterCriteria.MaxPercentReadFilter : 0))))
+                        filterCriteria.MinPercentReadFilter ?? 0,
+                        filterCriteria.MaxPercentReadFilter ?? 0)))
                 {
                     return false;
                 }
@@ -75,8 +75,8 @@ namespace Norrelix.Reports
             if (reportItem.Type.Equals("File"))
             {
                 if (!CheckFileStatusCriteria(
-                    (EItemProperties)(reportItem.Flags.HasValue ? reportItem.Flags : 0),
-                    (reportItem.PercentRead.HasValue ? reportItem.PercentRead.Value : (byte)0),
+                    (EItemProperties)(reportItem.Flags ?? 0),
+                    reportItem.PercentRead ?? 0,
                     reportItem.Size))
                 {
                         return false;
@@ -137,8 +137,8 @@ namespace Norrelix.Reports
             var nameFilter = (searchCriteria != null && searchCriteria.CaseSensitive) ? filterCriteria.NameFilter : filterCriteria.NameFilter.ToLowerInvariant();
             var itemName = (searchCriteria != null && searchCriteria.CaseSensitive) ? name : name.ToLowerInvariant();
 
-            var match = "^" + System.Text.RegularExpressions.Regex.Escape(nameFilter).Replace("\\*", ".*") + "$";
-            return System.Text.RegularExpressions.Regex.Match(itemName, match).Success;
+            var match = "^" + Regex.Escape(nameFilter).Replace("\\*", ".*") + "$";
+            return Regex.Match(itemName, match).Success;
         }
 
         private bool CheckExtension(string name)
@@ -194,13 +194,13 @@ namespace Norrelix.Reports
             return true;
         }
 
-        private bool CheckValueCriteria(ulong _val, FilterOperator filterOperator, ulong minFilter, ulong maxFilter)
+        private bool CheckValueCriteria(ulong value, FilterOperator filterOperator, ulong minFilter, ulong maxFilter)
         {
             switch (filterOperator)
             {
                 case FilterOperator.Smaller:
                     {
-                        if (_val < minFilter)
+                        if (value < minFilter)
                         {
                             return true;
                         }
@@ -211,7 +211,7 @@ namespace Norrelix.Reports
                     }
                 case FilterOperator.Equal:
                     {
-                        if (_val == minFilter)
+                        if (value == minFilter)
                         {
                             return true;
                         }
@@ -222,7 +222,7 @@ namespace Norrelix.Reports
                     }
                 case FilterOperator.Between:
                     {
-                        if (_val >= minFilter && _val <= maxFilter)
+                        if (value >= minFilter && value <= maxFilter)
                         {
                             return true;
                         }
@@ -233,7 +233,7 @@ namespace Norrelix.Reports
                     }
                 case FilterOperator.Larger:
                     {
-                        if (_val > minFilter)
+                        if (value > minFilter)
                         {
                             return true;
                         }

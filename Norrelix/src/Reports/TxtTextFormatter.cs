@@ -207,7 +207,7 @@ namespace Norrelix.Reports
                 StringBuilder sb = new StringBuilder();
 
                 // Report condition
-                string attribute = string.Empty;
+                string signature = string.Empty;
 
                 string attributes = string.Empty;
                 string condition = string.Empty;
@@ -226,15 +226,15 @@ namespace Norrelix.Reports
                     {
                         if (eProp.HasFlag(EItemProperties.Match))
                         {
-                            attribute += "<F";
+                            signature += "<F";
                         }
                         else if (eProp.HasFlag(EItemProperties.NotSupported))
                         {
-                            attribute += "<U";
+                            signature += "<U";
                         }
                         else
                         {
-                            attribute += "<N";
+                            signature += "<N";
                         }
                     }
                     // Any one of the repairable condition flags marks the item as repaired for the
@@ -267,8 +267,8 @@ namespace Norrelix.Reports
                         reportItem.Size,
                         // Attribute attrib
                         attributes,
-                        // File extention
-                        attribute,
+                        // File signature
+                        signature,
                         // Read
                         reportItem.PercentRead,
                         // Condition
@@ -298,11 +298,11 @@ namespace Norrelix.Reports
             sb.AppendLine();
 
             // NormalPart
-            string stb_tmplNormFooter = GetLocalizedString("IDS_REPORT_FOOTER_NORMAL_TEMPLATE");
+            string normalFooterTemplate = GetLocalizedString("IDS_REPORT_FOOTER_NORMAL_TEMPLATE");
 
             // Placeholder 0 is filled with an empty string; totals start at placeholder 1.
             // footerType does not change the output.
-            sb.AppendFormat(CultureInfo.CurrentCulture, stb_tmplNormFooter, string.Empty, reportData.GoodFiles, BytesToString(reportData.GoodBytes), reportData.RepairedFiles, BytesToString(reportData.RepairedBytes), reportData.IOErrFiles, BytesToString(reportData.IOErrBytes));
+            sb.AppendFormat(CultureInfo.CurrentCulture, normalFooterTemplate, string.Empty, reportData.GoodFiles, BytesToString(reportData.GoodBytes), reportData.RepairedFiles, BytesToString(reportData.RepairedBytes), reportData.IOErrFiles, BytesToString(reportData.IOErrBytes));
 
             return sb.ToString();
         }
@@ -334,10 +334,10 @@ namespace Norrelix.Reports
         {
             StringBuilder sb = new StringBuilder();
 
-            string stb_tmplHeader = GetLocalizedString("IDS_REPORT_HEADER_TEMPLATE");
+            string headerTemplate = GetLocalizedString("IDS_REPORT_HEADER_TEMPLATE");
 
             // Generating header and skeleton for filter settings
-            sb.AppendFormat(stb_tmplHeader, GetVersionString(),
+            sb.AppendFormat(headerTemplate, GetVersionString(),
                                          timeZoneOffset,
                                          FormatDate(DateTime.Now, "g"),
                                          reportHeader.Customer,

@@ -40,12 +40,12 @@ namespace Norrelix.Streams
             {
                 stack.Push(new StackItem()
                 {
-                    ItemNumerator = new ReportItemEnumerator(report, null),
+                    ItemEnumerator = new ReportItemEnumerator(report, null),
                     Path = "",
                     ShouldReportPath = false,
                     ShouldReportDirInfo = false,
                     ReportItem = null,
-                    PathProvider = (_path, _name) => _name.Equals("\\")? _path : "\\" + _name
+                    PathProvider = (path, name) => name.Equals("\\")? path : "\\" + name
                 });
             }
             else
@@ -54,7 +54,7 @@ namespace Norrelix.Streams
                 {
                     stack.Push(new StackItem()
                     {
-                        ItemNumerator = new ReportItemEnumerator(report, t.Item1),
+                        ItemEnumerator = new ReportItemEnumerator(report, t.Item1),
                         Path = t.Item2,
                         ShouldReportPath = true,
                         ReportItem = t.Item1
@@ -86,7 +86,7 @@ namespace Norrelix.Streams
         {
             get
             {
-                return (long)stack.Peek().ItemNumerator.Current.ItemId;
+                return (long)stack.Peek().ItemEnumerator.Current.ItemId;
             }
             set
             {
@@ -176,9 +176,9 @@ namespace Norrelix.Streams
             var stackItem = stack.Peek();
             ReportItem reportItem = null;
             // phase 1. get all folders and a file that matches filter/search criteria
-            while (stackItem.ItemNumerator.MoveNext())
+            while (stackItem.ItemEnumerator.MoveNext())
             {
-                reportItem = stackItem.ItemNumerator.Current;
+                reportItem = stackItem.ItemEnumerator.Current;
                 if (!reportItem.Type.Equals("File"))
                 {
                     // store the folders for reporting (report files first, report folders then)
@@ -204,11 +204,11 @@ namespace Norrelix.Streams
             }
 
             // phase 3. write the files, checks the buffer length on ends
-            if (stackItem.ItemNumerator.Current != null)
+            if (stackItem.ItemEnumerator.Current != null)
             {
                 do
                 {
-                    reportItem = stackItem.ItemNumerator.Current;
+                    reportItem = stackItem.ItemEnumerator.Current;
                     if (!reportItem.Type.Equals("File"))
                     {
                         // store the folders for reporting (report files first, report folders then)
@@ -226,7 +226,7 @@ namespace Norrelix.Streams
                             return;
                         }
                     }
-                } while (stackItem.ItemNumerator.MoveNext());
+                } while (stackItem.ItemEnumerator.MoveNext());
             }
 
             // phase 4. report the dir info
@@ -244,11 +244,11 @@ namespace Norrelix.Streams
             while (hasNext)
             {
                 folder = stackItem.FoldersEnum.Current;
-                string _p = stackItem.PathProvider(path, folder.Name);
+                string folderPath = stackItem.PathProvider(path, folder.Name);
                 stack.Push(new StackItem()
                 {
-                    ItemNumerator = new ReportItemEnumerator(report, folder),
-                    Path = _p,
+                    ItemEnumerator = new ReportItemEnumerator(report, folder),
+                    Path = folderPath,
                     ShouldReportPath = true,
                     ReportItem = folder
                 });
@@ -259,7 +259,7 @@ namespace Norrelix.Streams
                 //      Recursive call of TreeWalk
                 // result: 
                 //      new stackitems are created from the recursive call, or nothing is created
-                TreeWalk(_p, buffLength);
+                TreeWalk(folderPath, buffLength);
 
                 if (stream.Length > buffLength)
                 {
@@ -343,9 +343,9 @@ namespace Norrelix.Streams
     {
         public string Path { get; set; }
 
-        public ReportItemEnumerator ItemNumerator { get; set; }
+        public ReportItemEnumerator ItemEnumerator { get; set; }
 
-        SortedSet<ReportItem> folders = new SortedSet<ReportItem>(new RerportItemByNameComparer());
+        SortedSet<ReportItem> folders = new SortedSet<ReportItem>(new ReportItemByNameComparer());
         IEnumerator<ReportItem> foldersEnum;
 
         public ICollection<ReportItem> Folders { get { return this.folders; } }
@@ -368,11 +368,11 @@ namespace Norrelix.Streams
             }
         }
 
-        public Func<string, string, string> PathProvider { get; set; } = (_path, _name) => _path + "\\" + _name;
+        public Func<string, string, string> PathProvider { get; set; } = (path, name) => path + "\\" + name;
 
         public bool ComparerMatch;
     }
-    internal class RerportItemByNameComparer : IComparer<ReportItem>
+    internal class ReportItemByNameComparer : IComparer<ReportItem>
     {
         public int Compare(ReportItem x, ReportItem y)
         {
