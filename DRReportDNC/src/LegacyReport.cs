@@ -92,11 +92,11 @@ namespace DRReportDNC
         /// <param name="progressCB">Optional; Progress callback interface for status updates.</param>
         public void Compress(IProgressCB progressCB = null)
         {
-            ProgressCBDelegates progessCBsInterop = null;
+            ProgressCBDelegates progressCBsInterop = null;
             // With no callback, null is passed to the library instead of delegates.
             if (progressCB != null)
             {
-                progessCBsInterop = new ProgressCBDelegates()
+                progressCBsInterop = new ProgressCBDelegates()
                 {
                     Begin = () => progressCB.Begin(),
                     Update = (byte p) => progressCB.Update(p),
@@ -104,7 +104,7 @@ namespace DRReportDNC
 
                 };
             }
-            Helpers.ThrowOnFailure(() => LegacyReportPInvoke.Compress(this.reportHandle, progessCBsInterop));
+            Helpers.ThrowOnFailure(() => LegacyReportPInvoke.Compress(this.reportHandle, progressCBsInterop));
         }
 
         public void Save()

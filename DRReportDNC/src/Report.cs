@@ -116,11 +116,11 @@ namespace DRReportDNC
 
         public void Compress(IProgressCB progressCB = null)
         {
-            ProgressCBDelegates progessCBsInterop = null;
+            ProgressCBDelegates progressCBsInterop = null;
             // Without a callback, null is passed and the native side gets no delegates.
             if (progressCB != null)
             {
-                progessCBsInterop = new ProgressCBDelegates
+                progressCBsInterop = new ProgressCBDelegates
                 {
                     Begin = () => progressCB.Begin(),
                     Update = (p) => progressCB.Update(p),
@@ -129,7 +129,7 @@ namespace DRReportDNC
             }
 
             Helpers.ThrowOnFailure(() =>
-                ReportPInvoke.Compress(reportHandle, progessCBsInterop)
+                ReportPInvoke.Compress(reportHandle, progressCBsInterop)
             );
         }
 
