@@ -31,7 +31,7 @@ namespace QuameLix.Converters
 
             // Frozen so the bitmap can be used from threads other than its creator.
             bitmapImage.Freeze();
-            return (object)bitmapImage;
+            return bitmapImage;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

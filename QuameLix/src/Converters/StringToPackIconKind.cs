@@ -11,7 +11,7 @@ namespace QuameLix.Converters
         {
             // Default for null, empty or unrecognised strings, so every input yields an icon.
             PackIconKind packIconKind = PackIconKind.File;
-            if ((value as string) is string str && !string.IsNullOrEmpty(str))
+            if (value is string str && !string.IsNullOrEmpty(str))
             {
                 // Lowercased for a case-insensitive match; folder, directory and session all show
                 // the folder icon.
@@ -27,7 +27,7 @@ namespace QuameLix.Converters
                         break;
                 }
             }
-            return (packIconKind as object);
+            return packIconKind;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -131,7 +131,7 @@ namespace QuameLix.Services
             var buff = new byte[buffSize];
             var decoder = Encoding.UTF8.GetDecoder();
             var chars = new char[Encoding.UTF8.GetMaxCharCount(buffSize)];
-            int nextItem = 0;
+            int bytesRead = 0;
             IEnumerable<Tuple<ReportItem, string>> partialReports = null;
             if (selectedItems != null)
             {
@@ -151,12 +151,12 @@ namespace QuameLix.Services
                 {
                     // Cancellation is checked only between 1 MB reads, and the writer is still
                     // disposed so the partial file is flushed.
-                    while ((nextItem = odrTxtStream.Read(buff, 0, buffSize)) > 0
+                    while ((bytesRead = odrTxtStream.Read(buff, 0, buffSize)) > 0
                         && !CancelTokenSource.Token.IsCancellationRequested)
                     {
                         // One decoder for the whole export keeps a multibyte UTF-8 character
                         // that straddles two reads until its last byte arrives.
-                        await sw.WriteAsync(chars, 0, decoder.GetChars(buff, 0, nextItem, chars, 0));
+                        await sw.WriteAsync(chars, 0, decoder.GetChars(buff, 0, bytesRead, chars, 0));
                     }
                 }
             }
@@ -170,10 +170,10 @@ namespace QuameLix.Services
 
             // Open the specified file for sharing, as we're only reading a byte
             using (var fs = File.Open(reportPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var bh = new BinaryReader(fs))
+            using (var reader = new BinaryReader(fs))
             {
-                bh.BaseStream.Position = versionOffset;
-                version = bh.ReadByte();
+                reader.BaseStream.Position = versionOffset;
+                version = reader.ReadByte();
             }
             return version;
         }
@@ -181,12 +181,12 @@ namespace QuameLix.Services
         private IEnumerator<ReportItem> GetEnumerator(IReport report, CancellationTokenSource cancelTokenSource, ReportItem reportItem = null, FilterCriteria filterCriteria = null)
         {
             var repItemValidator = new ReportItemComparer(filterCriteria);
-            var iEnum = new ReportItemEnumerator(report, reportItem);
-            while (iEnum.MoveNext() && cancelTokenSource?.IsCancellationRequested != true)
+            var itemEnumerator = new ReportItemEnumerator(report, reportItem);
+            while (itemEnumerator.MoveNext() && cancelTokenSource?.IsCancellationRequested != true)
             {
-                if (repItemValidator.Check(iEnum.Current))
+                if (repItemValidator.Check(itemEnumerator.Current))
                 {
-                    yield return iEnum.Current;
+                    yield return itemEnumerator.Current;
                 }
             }
         }

@@ -31,7 +31,7 @@ namespace QuameLix.ViewModels
             _messageHub = messageHub;
             _norrelixReportService = norrelixReportService;
 
-            ShowReportNavigation = System.Windows.Visibility.Collapsed;
+            ShowReportNavigation = Visibility.Collapsed;
 
             // A newly selected report shows navigation and always starts with filtering off,
             // whatever the previous report had.
@@ -40,7 +40,7 @@ namespace QuameLix.ViewModels
                 ReportName = received.selectedReport.ReportName;
                 ReportFullPath = Path.Combine(received.selectedReport.Location, ReportName);
                 CurrentReport = received.selectedReport;
-                ShowReportNavigation = System.Windows.Visibility.Visible;
+                ShowReportNavigation = Visibility.Visible;
                 IsFilteringActive = false;
             });
 
@@ -61,7 +61,7 @@ namespace QuameLix.ViewModels
             // same event after clearing its own state.
             messageHub.Subscribe<ReportsLoadedEvent>(action =>
             {
-                ShowReportNavigation = System.Windows.Visibility.Collapsed;
+                ShowReportNavigation = Visibility.Collapsed;
             });
 
         }
@@ -142,7 +142,7 @@ namespace QuameLix.ViewModels
                 return new RelayCommand(() =>
                 {
                     IsFilteringActive = false;
-                    ShowReportNavigation = System.Windows.Visibility.Collapsed;
+                    ShowReportNavigation = Visibility.Collapsed;
                     ReportName = "";
                     _messageHub.Publish(new ReportsLoadedEvent());
                 }, () => true);

@@ -36,9 +36,9 @@ namespace QuameLix.ViewModels
             set { SetProperty(ref isFinished, value); }
         }
         
-        public DownloadProgressViewModel(IMessageHub _messageHub)
+        public DownloadProgressViewModel(IMessageHub messageHub)
         {
-            messageHub = _messageHub;
+            this.messageHub = messageHub;
             MessageText = "Generating text report";
             ButtonText = "Cancel";
             InitializeModel();

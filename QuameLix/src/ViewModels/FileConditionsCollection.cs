@@ -42,8 +42,8 @@ namespace QuameLix.ViewModels
         /// </summary>
         public static bool CheckIfExactlyOneFlagIsSet(EItemProperties value)
         {
-            var num = (int)value;
-            return num != 0 && ((uint)num & (uint)(num - 1)) == 0;
+            var num = (uint)value;
+            return num != 0 && (num & (num - 1)) == 0;
         }
         /// <summary>
         /// Entries whose value is zero never match, so a zero-valued condition is never named.

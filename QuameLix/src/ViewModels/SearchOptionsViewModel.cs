@@ -332,17 +332,15 @@ namespace QuameLix.ViewModels
             set {
                 SetProperty(ref percentOperator, value);
                 if (SearchFilterCriteria != null && percentOperator != null) {
-                    if (SearchFilterCriteria != null && percentOperator != null) {
-                        SearchFilterCriteria.PercentReadOperator = percentOperator.Operator;
-                        if (SearchFilterCriteria.PercentReadOperator == FilterOperator.Ignore) {
-                            SearchFilterCriteria.MinPercentReadFilter = null;
-                            SearchFilterCriteria.MaxPercentReadFilter = null;
-                        } else {
-                            // Percent bounds parse as uint. Nothing here clamps them to 100;
-                            // MaxValue on the item is the only cap.
-                            SearchFilterCriteria.MinPercentReadFilter = uint.TryParse(percentOperator.StartValue?.ToString(), out uint minPR) ? (uint?)minPR : null;
-                            SearchFilterCriteria.MaxPercentReadFilter = uint.TryParse(percentOperator.EndValue?.ToString(), out uint maxPR) ? (uint?)maxPR : null;
-                        }
+                    SearchFilterCriteria.PercentReadOperator = percentOperator.Operator;
+                    if (SearchFilterCriteria.PercentReadOperator == FilterOperator.Ignore) {
+                        SearchFilterCriteria.MinPercentReadFilter = null;
+                        SearchFilterCriteria.MaxPercentReadFilter = null;
+                    } else {
+                        // Percent bounds parse as uint. Nothing here clamps them to 100;
+                        // MaxValue on the item is the only cap.
+                        SearchFilterCriteria.MinPercentReadFilter = uint.TryParse(percentOperator.StartValue?.ToString(), out uint minPR) ? (uint?)minPR : null;
+                        SearchFilterCriteria.MaxPercentReadFilter = uint.TryParse(percentOperator.EndValue?.ToString(), out uint maxPR) ? (uint?)maxPR : null;
                     }
                 }
             }

@@ -62,10 +62,10 @@ namespace QuameLix.ViewModels
             // Lets the worker task add to SearchResults while WPF binds to it; both sides go
             // through searchResultsLock.
             BindingOperations.EnableCollectionSynchronization(SearchResults, searchResultsLock);
-            uint temp;
+            uint batchSize;
             // Batch size comes from the SearchLoadBatchValue setting; if it is missing or not a
             // valid uint, 50000 is used.
-            batchLoadValue = uint.TryParse(ConfigurationManager.AppSettings["SearchLoadBatchValue"], out temp) ? temp : 50000;
+            batchLoadValue = uint.TryParse(ConfigurationManager.AppSettings["SearchLoadBatchValue"], out batchSize) ? batchSize : 50000;
         }
 
         public Visibility ListViewVisibility

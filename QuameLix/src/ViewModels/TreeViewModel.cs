@@ -380,7 +380,7 @@ namespace QuameLix.ViewModels
                     }
                     else
                     {
-                        GetChildren = treeItem1 => norrelixReportService.GetNodeChildren(SelectedReport.Report, treeItem1, false, filterCancelSource, SelectedReport.FiltersEnabled ? SelectedReport.FilterCriteria : null);
+                        GetChildren = folder => norrelixReportService.GetNodeChildren(SelectedReport.Report, folder, false, filterCancelSource, SelectedReport.FiltersEnabled ? SelectedReport.FilterCriteria : null);
                         GetTreeStats(treeItem, nodeStats);
                     }                                      
                 }
