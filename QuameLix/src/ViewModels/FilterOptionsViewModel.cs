@@ -263,13 +263,13 @@ namespace QuameLix.ViewModels
                 // A value that is missing or cannot be parsed leaves the bound null instead of
                 // failing. Both the ToString call and the parse use the current culture.
                 FilterCriteria.MinModDateFilter = DateTime.TryParse(dateOperator.StartValue?.ToString(),
-                                                                    out DateTime d0)
-                                                  ? d0
+                                                                    out DateTime minDate)
+                                                  ? minDate
                                                   : new DateTime?();
 
                 FilterCriteria.MaxModDateFilter = DateTime.TryParse(dateOperator.EndValue?.ToString(),
-                                                                    out DateTime d1)
-                                                  ? d1
+                                                                    out DateTime maxDate)
+                                                  ? maxDate
                                                   : new DateTime?();
             }
         }
@@ -296,13 +296,13 @@ namespace QuameLix.ViewModels
                 // Size values must be whole non-negative numbers. For example, "1024" gives 1024,
                 // while "-1" or "1.5" fails to parse and leaves the bound null.
                 FilterCriteria.MinSizeFilter = ulong.TryParse(sizeOperator.StartValue?.ToString(),
-                                                              out ulong s0)
-                                               ? s0
+                                                              out ulong minSize)
+                                               ? minSize
                                                : new ulong?();
 
                 FilterCriteria.MaxSizeFilter = ulong.TryParse(sizeOperator.EndValue?.ToString(),
-                                                              out ulong s1)
-                                               ? s1
+                                                              out ulong maxSize)
+                                               ? maxSize
                                                : new ulong?();
             }
         }
@@ -329,13 +329,13 @@ namespace QuameLix.ViewModels
                 // Percent values must be whole numbers. For example, "50" gives 50, while "50.5"
                 // gives null. The 0 to 100 range is checked by the view, not here.
                 FilterCriteria.MinPercentReadFilter = uint.TryParse(percentOperator.StartValue?.ToString(),
-                                                                    out uint p0)
-                                                      ? p0
+                                                                    out uint minPercent)
+                                                      ? minPercent
                                                       : new uint?();
 
                 FilterCriteria.MaxPercentReadFilter = uint.TryParse(percentOperator.EndValue?.ToString(),
-                                                                    out uint p1)
-                                                      ? p1
+                                                                    out uint maxPercent)
+                                                      ? maxPercent
                                                       : new uint?();
             }
         }
